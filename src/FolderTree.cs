@@ -1,0 +1,114 @@
+using System;
+using System.Linq;
+
+namespace WFS_Commander
+{
+    /// <summary>
+    /// Holds the folder tree and the folder currently being browsed; Add and GetChilds work
+    /// relative to that folder.
+    /// </summary>
+    class FolderTree
+    {
+        private FolderElement select;
+        public FolderElement FileSystem = new FolderElement("root", "","root", 0, 0, null);
+        
+        public FolderTree()
+        {
+            select = FileSystem;
+           
+        }
+        public int Count
+        {
+            get { return select.child.Count; }
+            set { }
+        }
+
+        /// <summary>
+        /// Only folder entries (realSize 0) change the selection; ".." moves up to its stored
+        /// parent.
+        /// </summary>
+        public void Select(int index)
+        {
+           
+                if (select.child[index].realSize == 0)
+                {
+                    if (select.child[index].name == "..")
+                        select = select.child[index].parent;
+                    else
+                        select = select.child[index];
+                }
+          
+        }
+        public Boolean Add(String patch, String fullname, int rSize, int pSize, int num = -1)
+        {
+            int pos = 0;
+            int index = 0;
+            int tPatchLength = patch.Length;
+            // A leading backslash is skipped and a trailing one is ignored, so "\a\b\" and "a\b"
+            // give the same nodes.
+            if (patch[0] == '\\') index = 1;
+            // Throws on an empty path, because patch[0] is read first.
+            if (patch[tPatchLength - 1] == '\\') tPatchLength--;
+            pos = patch.IndexOf('\\', index);
+            FolderElement folderSelect = select;
+            while (pos != -1 && pos != patch.Length - 1)
+            {
+                string name = new string((patch.ToCharArray()), index, (pos - index));
+                index = pos + 1;
+                pos = patch.IndexOf('\\', index);
+                FolderElement tempFolder = folderSelect.getChild(name);
+                if (tempFolder == null)
+                {
+                    tempFolder = new FolderElement(name, folderSelect.internalPath + '\\' + name, fullname, 0, 0, folderSelect);
+                    folderSelect.child.Add(tempFolder);
+                    // Each new folder starts with a ".." entry that points back to its parent,
+                    // which the browsing code relies on.
+                    tempFolder.child.Add(new FolderElement("..", "..", "..", 0, 0, folderSelect));
+                }
+                folderSelect = tempFolder;
+            }
+               
+            String nameFile = new string((patch.ToCharArray()), index, (tPatchLength - index));
+            // A duplicate name in the same folder is rejected and false is returned; callers here
+            // ignore that result.
+            if (folderSelect.getChild(nameFile) != null)
+            { return false; }
+            else
+            {
+                // The internal path is built from the parent's path, so entries get a leading
+                // backslash, e.g. "\docs\a.txt".
+                folderSelect.child.Add(new FolderElement(nameFile, folderSelect.internalPath + '\\' + nameFile, fullname, rSize, pSize, folderSelect,num));
+            }
+            return true;
+        }
+
+        private FolderElement getChild(FolderElement folder,String name)
+        {
+            foreach (FolderElement temp in folder.child)
+            {
+                if (temp.name == name)
+                    return temp;
+                 if (temp.realSize == 0)
+                 {
+                    FolderElement tmp = getChild(temp, name);
+                     if (tmp != null)
+                        return tmp;
+                 }
+            }
+            return null;
+        }
+        public FolderElement getChild(int index)
+        {
+            return select.child[index];
+        }
+
+        public FolderElement[] GetChilds()
+        {
+            // An empty folder returns null rather than an empty array, which leaves the grid
+            // empty.
+            if (select.child.Count > 0)
+                return select.child.ToArray();
+            return null;
+        }
+    }
+}
