@@ -177,9 +177,9 @@ namespace WFS_Commander
 
             foreach (FileInfo fI in fInfo)
             {
-                // The in-archive path starts at the first occurrence of the chosen folder's name
-                // in the full path, e.g. C:\data\docs\a.txt with folder "docs" gives docs\a.txt.
-                int pos = fI.FullName.IndexOf(dir.Name);
+                // The in-archive path starts at the chosen folder's own name, e.g.
+                // C:\data\docs\a.txt with folder "docs" gives docs\a.txt.
+                int pos = dir.FullName.Length - dir.Name.Length;
                 string patch = new string(fI.FullName.ToCharArray(), pos, fI.FullName.Length - pos);
                 ft.Add(patch, fI.FullName, Convert.ToInt32(fI.Length), 0, -1);
             }
@@ -232,6 +232,7 @@ namespace WFS_Commander
         {
             System.Windows.Forms.FolderBrowserDialog op = new System.Windows.Forms.FolderBrowserDialog();
             op.ShowDialog(); 
+            Pak = false;
             progressWindow = new Progress();
             progressWindow.Show();
             progressWindow.SetPrTotallMax(wfs.GetFilesCount());
@@ -274,7 +275,7 @@ namespace WFS_Commander
 
         private void Button_Click_6(object sender, RoutedEventArgs e)
         {
-            // Once set, Pak is never cleared, so later extractions also show packing progress.
+            // "Извлечь всё" clears Pak again, so extractions show their own progress.
             Pak = true;
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.InitialDirectory = Directory.GetCurrentDirectory();
