@@ -118,7 +118,8 @@ static char *getStr(FILE *f, long fileSize)
 /* Returns the entry's original bytes in a new buffer, or NULL. */
 static unsigned char *readEntry(const Entry *e, uint32_t *size)
 {
-    FILE *f = fopen(e->source[0] != '\0' ? e->source : archive ? archive : "", "rb");
+    const char *file = e->source[0] != '\0' ? e->source : archive;
+    FILE *f = file ? fopen(file, "rb") : NULL;
     if (!f)
         return NULL;
     if (e->source[0] != '\0')
@@ -240,8 +241,15 @@ bool Save(const char *name, const char *key)
     }
     if (f)
         ok = fclose(f) == 0 && ok;
-    remove(ok ? name : tmp);
-    if (ok && rename(tmp, name) == 0)
+    if (ok)
+    {
+        /* On Windows rename replaces no file. */
+        remove(name);
+        ok = rename(tmp, name) == 0;
+    }
+    if (!ok)
+        remove(tmp);
+    else
     {
         for (int i = 0; i < count; i++)
         {
@@ -256,8 +264,6 @@ bool Save(const char *name, const char *key)
         archive = copy(name);
         archiveKey = copy(key);
     }
-    else
-        ok = false;
     free(at);
     free(tmp);
     return ok;
