@@ -168,9 +168,10 @@ static unsigned char *readEntry(const Entry *e, uint32_t *size)
     return data;
 }
 
-/* Compresses, scrambles and writes one entry; gives the sizes and the data's offset. */
-static bool writeEntry(FILE *f, const Entry *e, const char *key, uint32_t *size, uint32_t *packSize, uint32_t *pos)
+/* Compresses, scrambles and writes one entry; gives its sizes and its data's offset in saved. */
+static bool writeEntry(FILE *f, const Entry *e, const char *key, Entry *saved)
 {
+    uint32_t *size = &saved->size, *packSize = &saved->packSize;
     unsigned char *data = readEntry(e, size);
     if (!data)
         return false;
@@ -198,7 +199,7 @@ static bool writeEntry(FILE *f, const Entry *e, const char *key, uint32_t *size,
     scramble(packed, *packSize, key);
     bool ok = rc == Z_STREAM_END && putStr(f, e->name) && putStr(f, e->path) && putU32(f, *size)
         && putU32(f, *packSize);
-    *pos = (uint32_t)ftell(f);
+    saved->pos = (uint32_t)ftell(f);
     ok = ok && fwrite(packed, 1, *packSize, f) == *packSize;
     free(packed);
     free(data);
@@ -228,14 +229,14 @@ bool Save(const char *name, const char *key)
     char *tmp = malloc(strlen(name) + 5);
     sprintf(tmp, "%s.tmp", name);
     FILE *f = fopen(tmp, "wb");
-    uint32_t *at = malloc(3 * sizeof(uint32_t) * (count + 1));
+    Entry *saved = calloc(count + 1, sizeof(Entry));
     bool ok = f && putU32(f, MAGIC) && putU32(f, keyCheck(key)) && putU32(f, (uint32_t)count);
     curFileNum = 0;
     for (int i = 0; ok && i < count; i++)
     {
         setCurFileName(entries[i].source[0] != '\0' ? entries[i].source : entries[i].path);
         progress = 0;
-        ok = writeEntry(f, &entries[i], key, &at[3 * i], &at[3 * i + 1], &at[3 * i + 2]);
+        ok = writeEntry(f, &entries[i], key, &saved[i]);
         if (ok)
             curFileNum = i + 1;
     }
@@ -255,16 +256,16 @@ bool Save(const char *name, const char *key)
         {
             free(entries[i].source);
             entries[i].source = copy("");
-            entries[i].size = at[3 * i];
-            entries[i].packSize = at[3 * i + 1];
-            entries[i].pos = at[3 * i + 2];
+            entries[i].size = saved[i].size;
+            entries[i].packSize = saved[i].packSize;
+            entries[i].pos = saved[i].pos;
         }
         free(archive);
         free(archiveKey);
         archive = copy(name);
         archiveKey = copy(key);
     }
-    free(at);
+    free(saved);
     free(tmp);
     return ok;
 }
