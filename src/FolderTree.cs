@@ -78,6 +78,10 @@ namespace WFS_Commander
                 // The internal path is built from the parent's path, so entries get a leading
                 // backslash, e.g. "\docs\a.txt".
                 folderSelect.child.Add(new FolderElement(nameFile, folderSelect.internalPath + '\\' + nameFile, fullname, rSize, pSize, folderSelect,num));
+                // A size of 0 marks a folder here too, such as an archive's "\docs\" entry, so
+                // it gets its ".." entry as well.
+                if (rSize == 0)
+                    folderSelect.child.Last().child.Add(new FolderElement("..", "..", "..", 0, 0, folderSelect));
             }
             return true;
         }

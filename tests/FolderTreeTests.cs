@@ -35,6 +35,18 @@ namespace WFS_Commander.Tests
         }
 
         [Fact]
+        public void AFolderEntryOfAnArchiveLeadsBackUp()
+        {
+            FolderTree ft = new FolderTree();
+            ft.Add("\\docs\\", "", 0, 0, 0);
+            ft.Add("\\docs\\a.txt", "", 3, 2, 1);
+            ft.Select(0);
+            Assert.Equal(new[] { "..", "a.txt" }, ft.GetChilds().Select(f => f.name));
+            ft.Select(0);
+            Assert.Equal(new[] { "docs" }, ft.GetChilds().Select(f => f.name));
+        }
+
+        [Fact]
         public void AddingAFileGoesIntoTheCurrentFolderOnce()
         {
             FolderTree ft = DocsTree();
