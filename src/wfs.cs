@@ -98,8 +98,8 @@ namespace WFS_Commander
         static public String GetFileInf(int num)
         {
             IntPtr ptr = GetFileInfo(num);
-            // Unlike GetFileIn, this decodes with PtrToStringAuto, which is Unicode on Windows.
-            String Name = Marshal.PtrToStringAuto(ptr);
+            // The info string is ANSI, as GetFileIn reads it.
+            String Name = Marshal.PtrToStringAnsi(ptr);
             return Name;
         }
 
