@@ -134,9 +134,10 @@ namespace WFS_Commander
             if (op.FileName != "")
             {
                 FileInfo fInf = new FileInfo(op.FileName);
+                if (TooLarge(fInf))
+                    return;
                 dataGrid1.ItemsSource = null;
-                // Convert.ToInt32 throws OverflowException for files of 2 GB or more. A pack size
-                // of 0 and num -1 mark the entry as not yet in an archive.
+                // A pack size of 0 and num -1 mark the entry as not yet in an archive.
                 ft.Add(op.SafeFileName, op.FileName, Convert.ToInt32(fInf.Length), 0, -1);
                 dataGrid1.ItemsSource = ft.GetChilds();
             }
@@ -177,12 +178,25 @@ namespace WFS_Commander
 
             foreach (FileInfo fI in fInfo)
             {
+                if (TooLarge(fI))
+                    continue;
                 // The in-archive path starts at the chosen folder's own name, e.g.
                 // C:\data\docs\a.txt with folder "docs" gives docs\a.txt.
                 int pos = dir.FullName.Length - dir.Name.Length;
                 string patch = new string(fI.FullName.ToCharArray(), pos, fI.FullName.Length - pos);
                 ft.Add(patch, fI.FullName, Convert.ToInt32(fI.Length), 0, -1);
             }
+        }
+
+        /// <summary>
+        /// Sizes are 32-bit, so a file of 2 GB or more is not added; the user is told which.
+        /// </summary>
+        bool TooLarge(FileInfo fI)
+        {
+            if (fI.Length <= int.MaxValue)
+                return false;
+            MessageBox.Show(this, "Файл больше 2 ГБ не добавлен: " + fI.FullName, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+            return true;
         }
 
      
