@@ -214,27 +214,33 @@ namespace WFS_Commander
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.InitialDirectory = Directory.GetCurrentDirectory();
             DirectoryInfo currentDir = new DirectoryInfo(sfd.InitialDirectory);
-            // Throws if nothing is selected, because SelectedIndex is then -1.
+            if (dataGrid1.SelectedIndex == -1)
+                return;
             FolderElement fe = ft.getChild(dataGrid1.SelectedIndex);
             sfd.FileName = fe.name;
-            sfd.ShowDialog();
+            // A cancelled dialog still holds the preset name, so only OK extracts.
+            Nullable<bool> rez = sfd.ShowDialog();
             name = sfd.SafeFileName;
-            if (sfd.FileName != "")
+            if (rez == true && sfd.FileName != "")
             {
+                Pak = false;
 
                 progressWindow = new Progress();
                 progressWindow.Show();
                 progressWindow.SetPrTotallMax(wfs.GetFilesCount());
 
                 timer = new Timer(update);
-                // Ticks every 40 ms on a pool thread; update only posts prog to the dispatcher.
+                // Ticks every 40 ms on a pool thread until the progress window closes; update only
+                // posts prog to the dispatcher.
                 timer.Change(0, 40);
 
                 Thread elThread = new Thread(delegate()
                    {
-                       // If Get returns null (zero size), WriteAllBytes throws on this worker
-                       // thread and the progress window is never closed.
-                       System.IO.File.WriteAllBytes(sfd.FileName, wfs.Get(fe.internalPath));
+                       // Get gives null for what the archive does not hold, such as a folder;
+                       // then nothing is written.
+                       byte[] data = wfs.Get(fe.internalPath);
+                       if (data != null)
+                           System.IO.File.WriteAllBytes(sfd.FileName, data);
                        DispFunc func = new DispFunc(progressWindowClose);
                        Dispatcher.BeginInvoke(func);
                    });
@@ -245,14 +251,13 @@ namespace WFS_Commander
         private void Button_Click_5(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.FolderBrowserDialog op = new System.Windows.Forms.FolderBrowserDialog();
-            op.ShowDialog(); 
+            if (op.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                return;
             Pak = false;
             progressWindow = new Progress();
             progressWindow.Show();
             progressWindow.SetPrTotallMax(wfs.GetFilesCount());
 
-            // If the dialog is cancelled, SelectedPath is empty and extraction resolves paths
-            // against the root of the current drive.
             path = op.SelectedPath;
             Thread elThread = new Thread(unpak);
             elThread.Start();
@@ -282,6 +287,7 @@ namespace WFS_Commander
         
         private void progressWindowClose()
         {
+            timer.Dispose();
             progressWindow.Close();
         }
 
@@ -289,7 +295,7 @@ namespace WFS_Commander
 
         private void Button_Click_6(object sender, RoutedEventArgs e)
         {
-            // "Извлечь всё" clears Pak again, so extractions show their own progress.
+            // Both extractions clear Pak again, so they show their own progress.
             Pak = true;
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.InitialDirectory = Directory.GetCurrentDirectory();
@@ -361,7 +367,10 @@ namespace WFS_Commander
                     int pos = toUnpak.LastIndexOf('\\');
                     toUnpak = new string(toUnpak.ToArray(),0, pos);
                     Directory.CreateDirectory(toUnpak);     
-                    System.IO.File.WriteAllBytes(path + folder.internalPath, wfs.Get(folder.internalPath));
+                    // A file that is not in the archive yet, such as one just added, has no data.
+                    byte[] data = wfs.Get(folder.internalPath);
+                    if (data != null)
+                        System.IO.File.WriteAllBytes(path + folder.internalPath, data);
                     FileCount++;
                 }
             }
