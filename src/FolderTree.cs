@@ -39,23 +39,23 @@ namespace WFS_Commander
                 }
           
         }
-        public Boolean Add(String patch, String fullname, int rSize, int pSize, int num = -1)
+        public Boolean Add(String path, String fullname, int rSize, int pSize, int num = -1)
         {
             int pos = 0;
             int index = 0;
-            int tPatchLength = patch.Length;
+            int pathLength = path.Length;
             // A leading backslash is skipped and a trailing one is ignored, so "\a\b\" and "a\b"
             // give the same nodes.
-            if (patch[0] == '\\') index = 1;
-            // Throws on an empty path, because patch[0] is read first.
-            if (patch[tPatchLength - 1] == '\\') tPatchLength--;
-            pos = patch.IndexOf('\\', index);
+            if (path[0] == '\\') index = 1;
+            // Throws on an empty path, because path[0] is read first.
+            if (path[pathLength - 1] == '\\') pathLength--;
+            pos = path.IndexOf('\\', index);
             FolderElement folderSelect = select;
-            while (pos != -1 && pos != patch.Length - 1)
+            while (pos != -1 && pos != path.Length - 1)
             {
-                string name = new string((patch.ToCharArray()), index, (pos - index));
+                string name = new string((path.ToCharArray()), index, (pos - index));
                 index = pos + 1;
-                pos = patch.IndexOf('\\', index);
+                pos = path.IndexOf('\\', index);
                 FolderElement tempFolder = folderSelect.getChild(name);
                 if (tempFolder == null)
                 {
@@ -68,7 +68,7 @@ namespace WFS_Commander
                 folderSelect = tempFolder;
             }
                
-            String nameFile = new string((patch.ToCharArray()), index, (tPatchLength - index));
+            String nameFile = new string((path.ToCharArray()), index, (pathLength - index));
             // A duplicate name in the same folder is rejected and false is returned; callers here
             // ignore that result.
             if (folderSelect.getChild(nameFile) != null)

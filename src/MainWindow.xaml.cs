@@ -110,7 +110,7 @@ namespace WFS_Commander
                         tFile = file;
                         // The entry's index in the archive is stored as num; the real-file path is
                         // empty because the data lives inside the archive.
-                        ft.Add(tFile.patch, "", tFile.size, tFile.packSize, c);
+                        ft.Add(tFile.path, "", tFile.size, tFile.packSize, c);
                         c++;
                     }
                 }
@@ -183,8 +183,8 @@ namespace WFS_Commander
                 // The in-archive path starts at the chosen folder's own name, e.g.
                 // C:\data\docs\a.txt with folder "docs" gives docs\a.txt.
                 int pos = dir.FullName.Length - dir.Name.Length;
-                string patch = new string(fI.FullName.ToCharArray(), pos, fI.FullName.Length - pos);
-                ft.Add(patch, fI.FullName, Convert.ToInt32(fI.Length), 0, -1);
+                string internalPath = new string(fI.FullName.ToCharArray(), pos, fI.FullName.Length - pos);
+                ft.Add(internalPath, fI.FullName, Convert.ToInt32(fI.Length), 0, -1);
             }
         }
 

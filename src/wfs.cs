@@ -9,7 +9,7 @@ namespace WFS_Commander
     public struct File
     {
         public String name;
-        public String patch;
+        public String path;
         public int size;
         public int packSize;
         public int PosIn;
@@ -23,10 +23,10 @@ namespace WFS_Commander
             set { name = value; }
         }
        
-        public File(string name, string patch, int size, int packSize, int PosIn)
+        public File(string name, string path, int size, int packSize, int PosIn)
         {
             this.name = name;
-            this.patch = patch;
+            this.path = path;
             this.size = size;
             this.packSize = packSize;
             this.PosIn = PosIn;
@@ -117,7 +117,7 @@ namespace WFS_Commander
             String name = new string((buf.ToCharArray()),pos,(lastPos-pos));
             pos = lastPos+1;
             lastPos = buf.IndexOf('?',pos);
-            String patch = new string((buf.ToCharArray()), pos, lastPos - pos);
+            String path = new string((buf.ToCharArray()), pos, lastPos - pos);
             pos = lastPos + 1;
             lastPos = buf.IndexOf('?', pos);
             int size = Convert.ToInt32(new string((buf.ToCharArray()), pos, lastPos - pos));
@@ -127,7 +127,7 @@ namespace WFS_Commander
             pos = lastPos+1 ;
             // The last field has no trailing '?' and runs to the end of the string.
             int PosIn = Convert.ToInt32(new string((buf.ToCharArray()), pos, buf.Length - pos));
-            File tempFile = new File(name,patch,size,packSize,PosIn);
+            File tempFile = new File(name,path,size,packSize,PosIn);
             return tempFile;
         }
 

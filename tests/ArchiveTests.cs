@@ -35,8 +35,8 @@ namespace WFS_Commander.Tests
                 AddFolder(ft, dir, sub);
             foreach (FileInfo fI in di.GetFiles())
             {
-                string patch = fI.FullName.Substring(dir.FullName.Length - dir.Name.Length).Replace(Path.DirectorySeparatorChar, '\\');
-                ft.Add(patch, fI.FullName, Convert.ToInt32(fI.Length), 0, -1);
+                string path = fI.FullName.Substring(dir.FullName.Length - dir.Name.Length).Replace(Path.DirectorySeparatorChar, '\\');
+                ft.Add(path, fI.FullName, Convert.ToInt32(fI.Length), 0, -1);
             }
         }
 
@@ -62,7 +62,7 @@ namespace WFS_Commander.Tests
             File[] files = Enumerable.Range(0, wfs.GetFilesCount()).Select(wfs.GetFileIn).ToArray();
             FolderTree ft = new FolderTree();
             for (int c = 0; c < files.Length; c++)
-                ft.Add(files[c].patch, "", files[c].size, files[c].packSize, c);
+                ft.Add(files[c].path, "", files[c].size, files[c].packSize, c);
             return ft;
         }
 
@@ -97,10 +97,10 @@ namespace WFS_Commander.Tests
 
             Assert.Equal(2, wfs.GetFilesCount());
             File b = wfs.GetFileIn(0);
-            Assert.Equal(("b.bin", "\\docs\\sub\\b.bin", 200000), (b.name, b.patch, b.size));
+            Assert.Equal(("b.bin", "\\docs\\sub\\b.bin", 200000), (b.name, b.path, b.size));
             Assert.InRange(b.packSize, 1, 199999);
             File a = wfs.GetFileIn(1);
-            Assert.Equal(("a.txt", "\\docs\\a.txt", 21), (a.name, a.patch, a.size));
+            Assert.Equal(("a.txt", "\\docs\\a.txt", 21), (a.name, a.path, a.size));
             AssertExtracts(OpenTree());
         }
 
