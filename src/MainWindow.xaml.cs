@@ -227,7 +227,7 @@ namespace WFS_Commander
 
                 progressWindow = new Progress();
                 progressWindow.Show();
-                progressWindow.SetPrTotallMax(wfs.GetFilesCount());
+                progressWindow.SetPrTotalMax(wfs.GetFilesCount());
 
                 timer = new Timer(update);
                 // Ticks every 40 ms on a pool thread until the progress window closes; update only
@@ -256,7 +256,7 @@ namespace WFS_Commander
             Pak = false;
             progressWindow = new Progress();
             progressWindow.Show();
-            progressWindow.SetPrTotallMax(wfs.GetFilesCount());
+            progressWindow.SetPrTotalMax(wfs.GetFilesCount());
 
             path = op.SelectedPath;
             Thread elThread = new Thread(unpak);
@@ -309,11 +309,11 @@ namespace WFS_Commander
                 {
                     // Every file in the tree is registered with the native library before the save
                     // starts on a worker thread.
-                    PutParsinToWfs(ft.FileSystem);
+                    PutFolderToWfs(ft.FileSystem);
                     path = sfd.FileName;
                     progressWindow = new Progress();
                     progressWindow.Show();
-                    progressWindow.SetPrTotallMax(wfs.GetFilesCount());
+                    progressWindow.SetPrTotalMax(wfs.GetFilesCount());
                     Thread elThread = new Thread(pak);
                     elThread.Start();
                     timer = new Timer(update);
@@ -325,7 +325,7 @@ namespace WFS_Commander
 
         }
        
-        private void PutParsinToWfs(FolderElement fe)
+        private void PutFolderToWfs(FolderElement fe)
         {
             foreach (FolderElement folder in fe.child)
             {
@@ -334,7 +334,7 @@ namespace WFS_Commander
                 // and its (empty) children are walked instead.
                 if (folder.realSize == 0)
                 {
-                    PutParsinToWfs(folder);
+                    PutFolderToWfs(folder);
 
                 }
                 else

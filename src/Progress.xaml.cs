@@ -29,7 +29,7 @@ namespace WFS_Commander
             progressBar1.Value = pr;
         }
 
-        public void SetPrTotall(int pr)
+        public void SetPrTotal(int pr)
         {
             progressBar2.Value = pr;
         }
@@ -38,7 +38,7 @@ namespace WFS_Commander
         /// Sets the total bar's maximum to the file count, so SetCurFile fills it as files are
         /// processed.
         /// </summary>
-        public void SetPrTotallMax(int pr)
+        public void SetPrTotalMax(int pr)
         {
             progressBar2.Maximum = pr;
         }
@@ -58,7 +58,7 @@ namespace WFS_Commander
         public void SetCurFile(int num)
         {
             files.Content = num.ToString();
-            SetPrTotall(num);
+            SetPrTotal(num);
         }
     }
 }

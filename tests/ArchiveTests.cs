@@ -41,7 +41,7 @@ namespace WFS_Commander.Tests
         }
 
         /// <summary>
-        /// What "Упаковать" does before its save: PutParsinToWfs.
+        /// What "Упаковать" does before its save: PutFolderToWfs.
         /// </summary>
         static void PutTree(FolderElement fe)
         {
