@@ -53,7 +53,7 @@ namespace WFS_Commander
             FolderElement folderSelect = select;
             while (pos != -1 && pos != path.Length - 1)
             {
-                string name = new string((path.ToCharArray()), index, (pos - index));
+                string name = path.Substring(index, pos - index);
                 index = pos + 1;
                 pos = path.IndexOf('\\', index);
                 FolderElement tempFolder = folderSelect.getChild(name);
@@ -68,7 +68,7 @@ namespace WFS_Commander
                 folderSelect = tempFolder;
             }
                
-            String nameFile = new string((path.ToCharArray()), index, (pathLength - index));
+            String nameFile = path.Substring(index, pathLength - index);
             // A duplicate name in the same folder is rejected and false is returned; callers here
             // ignore that result.
             if (folderSelect.getChild(nameFile) != null)

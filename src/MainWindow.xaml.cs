@@ -77,9 +77,6 @@ namespace WFS_Commander
         {
             OpenFileDialog op = new OpenFileDialog();
             op.InitialDirectory = Directory.GetCurrentDirectory();
-            DirectoryInfo currentDir = new DirectoryInfo(op.InitialDirectory);
-            DirectoryInfo[] subDir = currentDir.GetDirectories();
-            FileInfo[] subFiles = currentDir.GetFiles();
             List<WFS_Commander.File> files = new List<WFS_Commander.File>();
             op.ShowDialog(this);
          if (op.FileName != "")
@@ -107,10 +104,9 @@ namespace WFS_Commander
                     int c = 0;
                     foreach (WFS_Commander.File file in files)
                     {
-                        tFile = file;
                         // The entry's index in the archive is stored as num; the real-file path is
                         // empty because the data lives inside the archive.
-                        ft.Add(tFile.path, "", tFile.size, tFile.packSize, c);
+                        ft.Add(file.path, "", file.size, file.packSize, c);
                         c++;
                     }
                 }
@@ -183,7 +179,7 @@ namespace WFS_Commander
                 // The in-archive path starts at the chosen folder's own name, e.g.
                 // C:\data\docs\a.txt with folder "docs" gives docs\a.txt.
                 int pos = dir.FullName.Length - dir.Name.Length;
-                string internalPath = new string(fI.FullName.ToCharArray(), pos, fI.FullName.Length - pos);
+                string internalPath = fI.FullName.Substring(pos);
                 ft.Add(internalPath, fI.FullName, Convert.ToInt32(fI.Length), 0, -1);
             }
         }
@@ -213,7 +209,6 @@ namespace WFS_Commander
         {
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.InitialDirectory = Directory.GetCurrentDirectory();
-            DirectoryInfo currentDir = new DirectoryInfo(sfd.InitialDirectory);
             if (dataGrid1.SelectedIndex == -1)
                 return;
             FolderElement fe = ft.getChild(dataGrid1.SelectedIndex);
@@ -299,7 +294,6 @@ namespace WFS_Commander
             Pak = true;
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.InitialDirectory = Directory.GetCurrentDirectory();
-            DirectoryInfo currentDir = new DirectoryInfo(sfd.InitialDirectory);
             sfd.FileName = name;
             Nullable<bool> rez = sfd.ShowDialog();
             if (rez == true)
@@ -365,7 +359,7 @@ namespace WFS_Commander
                     // The part before the last backslash is the entry's directory, which is
                     // created before the file is written.
                     int pos = toUnpak.LastIndexOf('\\');
-                    toUnpak = new string(toUnpak.ToArray(),0, pos);
+                    toUnpak = toUnpak.Substring(0, pos);
                     Directory.CreateDirectory(toUnpak);     
                     // A file that is not in the archive yet, such as one just added, has no data.
                     byte[] data = wfs.Get(folder.internalPath);

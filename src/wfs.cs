@@ -91,16 +91,14 @@ namespace WFS_Commander
         static public String GetCFileName()
         {
             IntPtr ptr = GetCurFileName();
-            String Name = Marshal.PtrToStringAnsi(ptr);
-            return Name;
+            return Marshal.PtrToStringAnsi(ptr);
         }
 
         static public String GetFileInf(int num)
         {
             IntPtr ptr = GetFileInfo(num);
             // The info string is ANSI, as GetFileIn reads it.
-            String Name = Marshal.PtrToStringAnsi(ptr);
-            return Name;
+            return Marshal.PtrToStringAnsi(ptr);
         }
 
        /// <summary>
@@ -114,21 +112,20 @@ namespace WFS_Commander
             IntPtr ptr = GetFileInfo(num);
             String buf = Marshal.PtrToStringAnsi(ptr);
             lastPos = buf.IndexOf('?',pos);
-            String name = new string((buf.ToCharArray()),pos,(lastPos-pos));
+            String name = buf.Substring(pos, lastPos - pos);
             pos = lastPos+1;
             lastPos = buf.IndexOf('?',pos);
-            String path = new string((buf.ToCharArray()), pos, lastPos - pos);
+            String path = buf.Substring(pos, lastPos - pos);
             pos = lastPos + 1;
             lastPos = buf.IndexOf('?', pos);
-            int size = Convert.ToInt32(new string((buf.ToCharArray()), pos, lastPos - pos));
+            int size = Convert.ToInt32(buf.Substring(pos, lastPos - pos));
             pos = lastPos +1 ;
             lastPos = buf.IndexOf('?',pos);
-            int packSize = Convert.ToInt32(new string((buf.ToCharArray()), pos, lastPos - pos));
+            int packSize = Convert.ToInt32(buf.Substring(pos, lastPos - pos));
             pos = lastPos+1 ;
             // The last field has no trailing '?' and runs to the end of the string.
-            int PosIn = Convert.ToInt32(new string((buf.ToCharArray()), pos, buf.Length - pos));
-            File tempFile = new File(name,path,size,packSize,PosIn);
-            return tempFile;
+            int PosIn = Convert.ToInt32(buf.Substring(pos));
+            return new File(name,path,size,packSize,PosIn);
         }
 
     }
