@@ -20,7 +20,6 @@ namespace WFS_Commander
         public int Count
         {
             get { return select.child.Count; }
-            set { }
         }
 
         /// <summary>
